@@ -111,6 +111,7 @@ namespace IxreLio
             threadData.m_strSrcFile = m_strSourceFile;
             threadData.m_strKey = m_strKey;
             threadData.m_strEmail = m_strEmail;
+            threadData.m_nType = m_nType;
             m_objWorker.RunWorkerAsync(threadData);
         }
 

@@ -5,6 +5,9 @@ using System.Resources;
 using ResourceMgr;
 using Xunit;
 
+// The loggers keep static state and the dialog runs one at a time, so the tests run in sequence.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Security.Tests
 {
     public class ResourceMgrTests : IDisposable
@@ -23,7 +26,7 @@ namespace Security.Tests
             Directory.Delete(m_strDir, true);
         }
 
-        public static void fnWrite(string strFile, params string[] astrPairs)
+        internal static void fnWrite(string strFile, params string[] astrPairs)
         {
             using (ResourceWriter objWriter = new ResourceWriter(strFile))
             {
