@@ -3,7 +3,9 @@ using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using IxreLio;
+using Quatefen.CodeBehindNameSpace;
 using ResourceMgr;
+using TalbeTra;
 
 namespace Example
 {
@@ -23,8 +25,16 @@ namespace Example
             {
                 return fnShowProgress(1, args[1], args[2], File.ReadAllText(args[3]), "");
             }
+            if (strCommand == "log" && args.Length == 2)
+            {
+                SysLogger.fnInitialize();
+                CodeBehind.fnLogToFile(args[1]);
+                SysLogger.fnLog(args[1], CodeBehind.INFO, "EXAMPLE", null, true);
+                return 0;
+            }
             Console.WriteLine("usage: Example.exe secure <src> <dest> <keyfile> <email>");
             Console.WriteLine("       Example.exe restore <src> <dest> <keyfile>");
+            Console.WriteLine("       Example.exe log <message>");
             return 2;
         }
 

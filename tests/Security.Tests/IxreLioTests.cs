@@ -163,18 +163,26 @@ namespace Security.Tests
         [Fact]
         public void EventLoggerRollsIntoBackupsAndShiftsThemDown()
         {
-            string strLog = fnPath("app.log");
-            KEventLogger objLogger = new KEventLogger(strLog);
+            KEventLogger objLogger = new KEventLogger(fnPath("app.log"));
             objLogger.FileSizeInKb = 1;
             objLogger.NoOfBackups = 2;
+            fnCheckRollover(fnPath("app.log"), (strMessage, nSeverity) => objLogger.fnLog(strMessage, nSeverity));
+        }
+
+        /// <summary>
+        /// Each write passes 1 KB, so each rolls the file: into Backup1, Backup2, then with two
+        /// backups kept the older ones shift down.
+        /// </summary>
+        internal static void fnCheckRollover(string strLog, Action<string, int> fnLog)
+        {
             string strPadding = new string('.', 1024);
 
-            objLogger.fnLog("first" + strPadding, KEventLogger.ERROR);
-            objLogger.fnLog("second" + strPadding, KEventLogger.WARNING);
+            fnLog("first" + strPadding, 1);
+            fnLog("second" + strPadding, 2);
             Assert.Contains("Error  first", File.ReadAllText(strLog + "Backup1.txt"));
             Assert.Contains("Warning  second", File.ReadAllText(strLog + "Backup2.txt"));
 
-            objLogger.fnLog("third" + strPadding, KEventLogger.INFORMATION);
+            fnLog("third" + strPadding, 4);
             Assert.False(File.Exists(strLog));
             Assert.Contains("second", File.ReadAllText(strLog + "Backup1.txt"));
             Assert.Contains("Info  third", File.ReadAllText(strLog + "Backup2.txt"));
