@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 using IxreLio;
+using KHelperFunctions;
 using Quatefen.CodeBehindNameSpace;
 using ResourceMgr;
 using TalbeTra;
@@ -25,6 +26,11 @@ namespace Example
             {
                 return fnShowProgress(1, args[1], args[2], File.ReadAllText(args[3]), "");
             }
+            if (strCommand == "mail" && args.Length == 4)
+            {
+                Console.WriteLine("Result: " + KMailer.fnSendEmail(args[1], args[2], args[3], "", ""));
+                return 0;
+            }
             if (strCommand == "log" && args.Length == 2)
             {
                 SysLogger.fnInitialize();
@@ -34,6 +40,7 @@ namespace Example
             }
             Console.WriteLine("usage: Example.exe secure <src> <dest> <keyfile> <email>");
             Console.WriteLine("       Example.exe restore <src> <dest> <keyfile>");
+            Console.WriteLine("       Example.exe mail <to> <subject> <body>");
             Console.WriteLine("       Example.exe log <message>");
             return 2;
         }
