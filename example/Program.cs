@@ -28,8 +28,9 @@ namespace Example
             }
             if (strCommand == "mail" && args.Length == 4)
             {
-                Console.WriteLine("Result: " + KMailer.fnSendEmail(args[1], args[2], args[3], "", ""));
-                return 0;
+                bool bResult = KMailer.fnSendEmail(args[1], args[2], args[3], "", "");
+                Console.WriteLine("Result: " + bResult);
+                return bResult ? 0 : 1;
             }
             if (strCommand == "log" && args.Length == 2)
             {

@@ -30,11 +30,11 @@ namespace Security.Tests
             return Path.Combine(m_strDir, strName);
         }
 
-        private FormProgress fnRunDialog(int nMode, string strKey, string strSrc, string strDest, KEventLogger objLogger = null)
+        private FormProgress fnRunDialog(int nMode, int nType, string strKey, string strSrc, string strDest, KEventLogger objLogger = null)
         {
             FormProgress objForm = new FormProgress();
             objForm.Mode = nMode;
-            objForm.Type = nMode;
+            objForm.Type = nType;
             objForm.Key = strKey;
             objForm.SourceFile = strSrc;
             objForm.DestinationFile = strDest;
@@ -53,7 +53,7 @@ namespace Security.Tests
             byte[] baPlain = Encoding.UTF8.GetBytes(new string('x', 300));
             File.WriteAllBytes(fnPath("plain.bin"), baPlain);
 
-            FormProgress objForm = fnRunDialog(0, objRsa.ToXmlString(false), fnPath("plain.bin"), fnPath("secured.bin"));
+            FormProgress objForm = fnRunDialog(0, 7, objRsa.ToXmlString(false), fnPath("plain.bin"), fnPath("secured.bin"));
 
             Assert.Equal(0, objForm.Result);
             Assert.Equal("Securing: report.pdf", objForm.Controls.OfType<Label>().Single().Text);
@@ -62,7 +62,7 @@ namespace Security.Tests
                 Assert.Equal(5, objReader.ReadBytes(5).Length);
                 Assert.Equal("user@example.org", Encoding.UTF8.GetString(objReader.ReadBytes(objReader.ReadInt32())));
                 Assert.Equal("report.pdf", Encoding.UTF8.GetString(objReader.ReadBytes(objReader.ReadInt32())));
-                Assert.Equal(0, objReader.ReadInt32());
+                Assert.Equal(7, objReader.ReadInt32());
                 objReader.ReadInt32();
                 // 300 bytes need three blocks of at most 117 bytes, each 128 bytes once encrypted.
                 Assert.Equal(3 * 128, objReader.ReadInt64());
@@ -77,9 +77,9 @@ namespace Security.Tests
             byte[] baPlain = new byte[5000];
             new Random(1).NextBytes(baPlain);
             File.WriteAllBytes(fnPath("plain.bin"), baPlain);
-            Assert.Equal(0, fnRunDialog(0, objRsa.ToXmlString(false), fnPath("plain.bin"), fnPath("secured.bin")).Result);
+            Assert.Equal(0, fnRunDialog(0, 0, objRsa.ToXmlString(false), fnPath("plain.bin"), fnPath("secured.bin")).Result);
 
-            FormProgress objForm = fnRunDialog(1, objRsa.ToXmlString(true), fnPath("secured.bin"), fnPath("restored.bin"));
+            FormProgress objForm = fnRunDialog(1, 1, objRsa.ToXmlString(true), fnPath("secured.bin"), fnPath("restored.bin"));
 
             Assert.Equal(0, objForm.Result);
             Assert.Equal("Restoring: report.pdf", objForm.Controls.OfType<Label>().Single().Text);
@@ -91,13 +91,13 @@ namespace Security.Tests
         {
             RSACryptoServiceProvider objRsa = new RSACryptoServiceProvider(1024);
             File.WriteAllBytes(fnPath("plain.bin"), new byte[200]);
-            fnRunDialog(0, objRsa.ToXmlString(false), fnPath("plain.bin"), fnPath("secured.bin"));
+            fnRunDialog(0, 0, objRsa.ToXmlString(false), fnPath("plain.bin"), fnPath("secured.bin"));
             KEventLogger objLogger = new KEventLogger(fnPath("error.log"));
             objLogger.FileSizeInKb = 1024;
 
             string strOtherKey = new RSACryptoServiceProvider(1024).ToXmlString(true);
-            Assert.Equal(-1, fnRunDialog(1, strOtherKey, fnPath("secured.bin"), fnPath("restored.bin"), objLogger).Result);
-            Assert.Equal(-1, fnRunDialog(1, objRsa.ToXmlString(true), fnPath("missing.bin"), fnPath("restored.bin"), objLogger).Result);
+            Assert.Equal(-1, fnRunDialog(1, 1, strOtherKey, fnPath("secured.bin"), fnPath("restored.bin"), objLogger).Result);
+            Assert.Equal(-1, fnRunDialog(1, 1, objRsa.ToXmlString(true), fnPath("missing.bin"), fnPath("restored.bin"), objLogger).Result);
 
             string strLog = File.ReadAllText(fnPath("error.log"));
             Assert.Contains("Error  In BlockDecrypt", strLog);
