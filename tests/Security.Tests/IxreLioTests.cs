@@ -90,7 +90,7 @@ namespace Security.Tests
         public void RestoringWithAWrongKeyOrNoSourceFailsAndLogs()
         {
             RSACryptoServiceProvider objRsa = new RSACryptoServiceProvider(1024);
-            File.WriteAllBytes(fnPath("plain.bin"), new byte[200]);
+            File.WriteAllBytes(fnPath("plain.bin"), new byte[5000]);
             fnRunDialog(0, 0, objRsa.ToXmlString(false), fnPath("plain.bin"), fnPath("secured.bin"));
             KEventLogger objLogger = new KEventLogger(fnPath("error.log"));
             objLogger.FileSizeInKb = 1024;
