@@ -103,9 +103,9 @@ namespace ResourceMgr
                 // Anwendung im englischen Bereich beschäftigen um GB/US/AUS etc abzudecken.
                 strResourcePath = m_strApplicationName + ".en_GB";
 
-                // The fallback always reads from "Resources", not m_strResourceDir, and is not
-                // probed, so a missing en_GB file surfaces only at lookup time.
-                m_objResourceMgr = ResourceManager.CreateFileBasedResourceManager(strResourcePath, "Resources", null);
+                // The fallback reads from the same m_strResourceDir and is not probed, so a missing
+                // en_GB file surfaces only at lookup time.
+                m_objResourceMgr = ResourceManager.CreateFileBasedResourceManager(strResourcePath, m_strResourceDir, null);
             }
         }
 
@@ -124,16 +124,19 @@ namespace ResourceMgr
 
             try
             {
-                // A null result from a missing key makes Replace throw, and the catch then returns
-                // null rather than the key.
+                // A missing key gives the key itself, as in the overload without arguments.
                 strResult = m_objResourceMgr.GetString(strKey);
+                if (strResult == null)
+                {
+                    strResult = strKey;
+                }
 
                 if (lstArguments != null && lstArguments.Count > 0)
                 {
-                    for (int intFormat = 0; intFormat < lstArguments.Count; intFormat++)
+                    for (int intFormat = lstArguments.Count - 1; intFormat >= 0; intFormat--)
                     {
                         // Placeholders are numbered from one, so argument 0 fills "%1". Replacing
-                        // in ascending order means "%1" also matches the start of "%10" and later.
+                        // in descending order fills "%10" and later before "%1" could match them.
                         strResult = strResult.Replace("%" + (intFormat + 1).ToString(), lstArguments[intFormat]);
                     }
                 }

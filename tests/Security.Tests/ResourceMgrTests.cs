@@ -46,7 +46,7 @@ namespace Security.Tests
             Assert.Equal("Missing", objMgr.fnGetResourceString("Missing"));
             Assert.Equal("Empty", objMgr.fnGetResourceString("Empty"));
             Assert.Equal("Load 'b' for 'a'", objMgr.fnGetResourceString("Load", new List<string> { "a", "b" }));
-            Assert.Null(objMgr.fnGetResourceString("Missing", new List<string> { "a" }));
+            Assert.Equal("Missing", objMgr.fnGetResourceString("Missing", new List<string> { "a" }));
         }
 
         [Fact]
@@ -64,21 +64,10 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void MissingCultureFallsBackToEnglishUnderResources()
+        public void MissingCultureFallsBackToEnglishInTheSameFolder()
         {
-            string strApp = "Fallback" + Guid.NewGuid().ToString("N");
-            Directory.CreateDirectory("Resources");
-            string strFile = Path.Combine("Resources", strApp + ".en_GB.resources");
-            fnWrite(strFile, "Hello", "From Resources");
-            try
-            {
-                KResourceMgr objMgr = new KResourceMgr(strApp, "fr-FR", m_strDir);
-                Assert.Equal("From Resources", objMgr.fnGetResourceString("Hello"));
-            }
-            finally
-            {
-                File.Delete(strFile);
-            }
+            KResourceMgr objMgr = new KResourceMgr("App", "fr-FR", m_strDir);
+            Assert.Equal("Load '%2' for '%1'", objMgr.fnGetResourceString("Load"));
         }
     }
 }
