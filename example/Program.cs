@@ -82,6 +82,7 @@ namespace Example
             objForm.ResourceMgr = new KResourceMgr("Example", CultureInfo.CurrentUICulture.Name, Path.Combine(strBaseDir, "Resources"));
             objForm.Logger = objLogger;
             objForm.ShowDialog();
+            objLogger.Dispose();
 
             Console.WriteLine("Result: " + objForm.Result);
             return objForm.Result == 0 ? 0 : 1;

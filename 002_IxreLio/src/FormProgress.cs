@@ -148,7 +148,7 @@ namespace IxreLio
             byte[] pbBuffer = null;
             try
             {
-                using (FileStream objSrcFile = new FileStream(strSrcFile, FileMode.Open))
+                using (FileStream objSrcFile = new FileStream(strSrcFile, FileMode.Open, FileAccess.Read))
                 {
                     using (BinaryReader objBReader = new BinaryReader(objSrcFile))
                     {
@@ -181,6 +181,7 @@ namespace IxreLio
                 objRSACSP.FromXmlString(strKey);
                 byte[] objBuffer = BlockDecrypt(objRSACSP, pbBuffer, objWorker, e);
                 File.WriteAllBytes(strDestFile, objBuffer);
+                objRSACSP.Dispose();
                 objRSACSP = null;
             }
             catch (Exception exp)
@@ -210,7 +211,7 @@ namespace IxreLio
                 }
                 else
                 {
-                    nLoopCount = 100 / nTotalBlocks;
+                    nLoopCount = 100 / Math.Max(1, nTotalBlocks);
                     nLoopCount = -nLoopCount;
                 }
                 for (int i = 0; i < nTotalBlocks; i++)
@@ -315,6 +316,7 @@ namespace IxreLio
                 }
                 pbBuffer = null;
                 objBuffer = null;
+                objRSACSP.Dispose();
                 objRSACSP = null;
             }
             catch (Exception exp)
@@ -347,7 +349,7 @@ namespace IxreLio
                 }
                 else
                 {
-                    nLoopCount = 100 / nParts;
+                    nLoopCount = 100 / Math.Max(1, nParts);
                     nLoopCount = -nLoopCount;
                 }
                 for (int i = 0; i < nParts; i++)
@@ -391,6 +393,7 @@ namespace IxreLio
             catch (Exception exp)
             {
                 Utility.fnLogException(m_objEventLogger, exp, "BlockEncrypt", "");
+                throw;
             }
             return EncodedBytes;
         }

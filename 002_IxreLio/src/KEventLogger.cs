@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace IxreLio
 {
-    public class KEventLogger
+    public class KEventLogger : IDisposable
     {
         public static int ERROR = 1;
         public static int WARNING = 2;
@@ -36,15 +36,30 @@ namespace IxreLio
             }
         }
 
+        public void Dispose()
+        {
+            lock (m_toLock)
+            {
+                if (m_oStreamWriter != null)
+                {
+                    m_oStreamWriter.Close();
+                    m_oStreamWriter = null;
+                    m_oFileStream = null;
+                }
+            }
+        }
+
         private int LogEvent(string strEventText, int nLevel)
         {
             int nResult = 1;
             try
             {
-                EventLog objLog = new EventLog();
-                objLog.Source = "Application";
-                strEventText = "Quatefen : " + strEventText;
-                objLog.WriteEntry(strEventText, (EventLogEntryType)nLevel);
+                using (EventLog objLog = new EventLog())
+                {
+                    objLog.Source = "Application";
+                    strEventText = "Quatefen : " + strEventText;
+                    objLog.WriteEntry(strEventText, (EventLogEntryType)nLevel);
+                }
             }
             catch (Exception exp)
             {
@@ -59,10 +74,12 @@ namespace IxreLio
             int nResult = 1;
             try
             {
-                EventLog objLog = new EventLog();
-                objLog.Source = "Application";
-                strEventText = "Quatefen : " + strEventText;
-                objLog.WriteEntry(strEventText, (EventLogEntryType)nLevel);
+                using (EventLog objLog = new EventLog())
+                {
+                    objLog.Source = "Application";
+                    strEventText = "Quatefen : " + strEventText;
+                    objLog.WriteEntry(strEventText, (EventLogEntryType)nLevel);
+                }
             }
             catch (Exception exp)
             {
@@ -139,6 +156,11 @@ namespace IxreLio
         {
             try
             {
+                m_tnBackUpCounter = 0;
+                while (m_tnBackUpCounter < m_nNoOfBackups && System.IO.File.Exists(m_strLogFilePath + "Backup" + (m_tnBackUpCounter + 1).ToString() + ".txt"))
+                {
+                    m_tnBackUpCounter++;
+                }
                 if (m_tnBackUpCounter == m_nNoOfBackups)
                 {
                     fnReArrangeBackUpfiles(oFileInfo);

@@ -79,6 +79,14 @@ namespace IxreLio
             }
             finally
             {
+                if (objEncryptor != null)
+                {
+                    objEncryptor.Dispose();
+                }
+                if (objSymmetricKey != null)
+                {
+                    objSymmetricKey.Dispose();
+                }
                 objSymmetricKey = null;
                 objEncryptor = null;
                 objMemory = null;
@@ -161,6 +169,14 @@ namespace IxreLio
             }
             finally
             {
+                 if (objDecryptor != null)
+                 {
+                     objDecryptor.Dispose();
+                 }
+                 if (objSymmetricKey != null)
+                 {
+                     objSymmetricKey.Dispose();
+                 }
                  objSymmetricKey = null;
                  objDecryptor = null;
                  objMemory = null;

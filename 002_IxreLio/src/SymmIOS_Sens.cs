@@ -120,7 +120,8 @@ namespace IxreLio
                     }
                     catch (Exception exp)
                     {
-                        bytesRead = RawBytes.Length;
+                        result = false;
+                        bytesRead = 0;
                     }
                     originalBytes = new byte[bytesRead];
                     Array.Copy(tempOriginalBytes, originalBytes, bytesRead);

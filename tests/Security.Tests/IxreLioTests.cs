@@ -136,6 +136,7 @@ namespace Security.Tests
             byte[] baRestored;
             Assert.True(SymmIOS_Sens.Decrypt_Sens(SymmIOS_Sens.Encrypt_Sens(baPlain, "pw"), "pw", out baRestored));
             Assert.Equal(baPlain, baRestored);
+            Assert.False(SymmIOS_Sens.Decrypt_Sens(SymmIOS_Sens.Encrypt_Sens(baPlain, "pw"), "other", out baRestored));
 
             File.WriteAllBytes(fnPath("plain.bin"), baPlain);
             int nProgress = 0;
