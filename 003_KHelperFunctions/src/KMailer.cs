@@ -25,8 +25,8 @@ namespace KHelperFunctions
                     if (!bIgnoreHeaderAndFooter)
                     {
                         strFullBody = fnEmailTop(strPreamble);
-                        strFullBody += strHtmlBody.Replace("<b>", "<span style=\"color:#4687ff;font-weight:normal;\">").Replace("</b>", "</span>").Replace("<a ", "<a style=\"color:#4687ff;font-weight:normal;\"")
-                            .Replace("<strong>", "<span style=\"color:#4687ff;font-weight:normal;\">").Replace("</strong>", "</span>").Replace("<a ", "<a style=\"color:#4687ff;font-weight:normal;\"");
+                        strFullBody += strHtmlBody.Replace("<b>", "<span style=\"color:#4687ff;font-weight:normal;\">").Replace("</b>", "</span>").Replace("<a ", "<a style=\"color:#4687ff;font-weight:normal;\" ")
+                            .Replace("<strong>", "<span style=\"color:#4687ff;font-weight:normal;\">").Replace("</strong>", "</span>");
                         strFullBody += fnEmailBottom(strHelpURL, strResellerEmailLogoFileName, strResellerURLSubdomainReplacementText);
                     }
                     else
@@ -42,8 +42,8 @@ namespace KHelperFunctions
                         strFullBody += strPreamble;
                         strFullBody += "[/PREAMBLE_START]";
                     }
-                    strFullBody += strHtmlBody.Replace("<b>", "<span style=\"color:#4687ff;font-weight:normal;\">").Replace("</b>", "</span>").Replace("<a ", "<a style=\"color:#4687ff;font-weight:normal;\"")
-                        .Replace("<strong>", "<span style=\"color:#4687ff;font-weight:normal;\">").Replace("</strong>", "</span>").Replace("<a ", "<a style=\"color:#4687ff;font-weight:normal;\"");
+                    strFullBody += strHtmlBody.Replace("<b>", "<span style=\"color:#4687ff;font-weight:normal;\">").Replace("</b>", "</span>").Replace("<a ", "<a style=\"color:#4687ff;font-weight:normal;\" ")
+                        .Replace("<strong>", "<span style=\"color:#4687ff;font-weight:normal;\">").Replace("</strong>", "</span>");
                 }
             }
             else
@@ -98,6 +98,11 @@ namespace KHelperFunctions
 
 
                 bSaveToDatabase = false;
+                // The queue has no place for an attachment or a bcc, so such a mail is sent at once.
+                if (!string.IsNullOrEmpty(strAttachmentFileName) || (bSendBCC && !string.IsNullOrEmpty(strReplyTo)))
+                {
+                    bSendEmailDirectly = true;
+                }
                 if (!bSendEmailDirectly)
                 {
                     bSaveToDatabase = true;
@@ -127,7 +132,7 @@ namespace KHelperFunctions
                         }
                         if (bSaveToDatabase)
                         {
-                            strPassword = KHelper.Encrypt(strPassword, "YOUR_ENCRYPTION_KEY");
+                            string strEncryptedPassword = KHelper.Encrypt(strPassword, "YOUR_ENCRYPTION_KEY");
                             sql = "INSERT INTO mailqueue (`serverurl`,`username`,`pass`,`to`,`subject`,`body`,`created`, `additional_data`, `mailtype`,`reply_to`,`senders_name`) VALUES (@serverurl,@username,@password,@to,@subject,@body,@created,@additional_data,@mailtype,@reply_to,@senders_name)";
                             cmd = new MySqlCommand(sql, conn);
                             if (bHTML)
@@ -151,7 +156,7 @@ namespace KHelperFunctions
                                 {
                                     cmd.Parameters.Add("@serverurl", MySqlDbType.Text).Value = strServerUrl;
                                     cmd.Parameters.Add("@username", MySqlDbType.Text).Value = strUserName;
-                                    cmd.Parameters.Add("@password", MySqlDbType.Text).Value = strPassword;
+                                    cmd.Parameters.Add("@password", MySqlDbType.Text).Value = strEncryptedPassword;
                                     cmd.Parameters.Add("@additional_data", MySqlDbType.Text).Value = strAdditionalData;
                                 }
                                 else
@@ -407,7 +412,7 @@ namespace KHelperFunctions
             msg += "                                                </td>";
             msg += "                                                <td style=\"color:rgb(0,0,0); text-align:right;\"  valign=\"top\">";
             msg += "                                                    <p style=\"margin:0;padding:0\">";
-            msg += "                                                        Copyright © 2010-" + DateTime.UtcNow.ToString("yyyy") + " Quatefen Limited, All rights reserved<br/><a style=\"border:1;color:#cf3533;\" href=\"www.mailer.example\">www.mailer.example</a>";
+            msg += "                                                        Copyright © 2010-" + DateTime.UtcNow.ToString("yyyy") + " Quatefen Limited, All rights reserved<br/><a style=\"border:1;color:#cf3533;\" href=\"http://www.mailer.example\">www.mailer.example</a>";
             msg += "                                                    </p>";
             msg += "                                                </td>";
             msg += "                                            </tr>";
@@ -533,7 +538,7 @@ namespace KHelperFunctions
 	    msg += "                                                        Copyright &copy; 2010-";
 	    msg += DateTime.UtcNow.Year;
 	    msg += "&nbsp;Quatefen Limited, All rights reserved<br />Quatefen&reg; is a Registered Trademark of Quatefen Limited, UK<br/>";
-	    msg += "                                                        <a style=\"border: 1; color: #cf3533;\" href=\"www.mailer.example\">www.mailer.example</a>";
+	    msg += "                                                        <a style=\"border: 1; color: #cf3533;\" href=\"http://www.mailer.example\">www.mailer.example</a>";
 	    msg += "                                                    </p>";
 	    msg += "                                                </td>";
 	    msg += "                                            </tr>";

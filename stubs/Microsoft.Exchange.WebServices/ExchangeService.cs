@@ -2,7 +2,8 @@
 // NuGet does not serve and whose server is not here. It has only the members that
 // KHelperFunctions.MailClient and KMailer call. An EmailMessage is delivered by writing it as one
 // file into the folder that the service's URL names when that URL is a file: URL; any other URL
-// fails like an unreachable server.
+// fails like an unreachable server. Where that folder holds accounts.txt, only the credentials of
+// one of its "user:password" lines may send, as a server that checks its accounts.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -81,6 +82,11 @@ namespace Microsoft.Exchange.WebServices.Data
             if (objUrl == null || !objUrl.IsFile)
             {
                 throw new WebException("Unable to connect to the remote server " + objUrl, WebExceptionStatus.ConnectFailure);
+            }
+            string strAccounts = Path.Combine(objUrl.LocalPath, "accounts.txt");
+            if (File.Exists(strAccounts) && Array.IndexOf(File.ReadAllLines(strAccounts), m_objService.Credentials.Username + ":" + m_objService.Credentials.Password) < 0)
+            {
+                throw new WebException("The request failed with HTTP status 401: Unauthorized.", WebExceptionStatus.ProtocolError);
             }
             Directory.CreateDirectory(objUrl.LocalPath);
             StringBuilder objMail = new StringBuilder();

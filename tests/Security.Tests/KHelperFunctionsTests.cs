@@ -39,7 +39,7 @@ namespace Security.Tests
 
         private static string fnReadSingleMail(string strFolder)
         {
-            string[] astrMails = Directory.GetFiles(strFolder);
+            string[] astrMails = Directory.GetFiles(strFolder, "*.eml");
             Assert.Single(astrMails);
             string strMail = File.ReadAllText(astrMails[0]);
             File.Delete(astrMails[0]);
@@ -106,6 +106,14 @@ namespace Security.Tests
             Assert.Contains("To: e@example.org", strMail);
             Assert.Contains("Bcc: \n", strMail.Replace("\r", ""));
             Assert.Contains("BodyType: HTML", strMail);
+
+            // The queue has no place for an attachment, and a row that it refuses (a sender's name
+            // over 255 characters) goes out at once with the password that the server checks.
+            File.WriteAllText(Path.Combine(m_strOutbox, "accounts.txt"), "mailer@example.org:secret");
+            Assert.True(KMailer.fnSendEmail("f@example.org", "Attached", "<p>x</p>", "", "", strAttachmentFileName: strAttachment));
+            Assert.Contains("Attachments: report.txt", fnReadSingleMail(m_strOutbox));
+            Assert.True(KMailer.fnSendEmail("g@example.org", "Refused", "<p>x</p>", "", "", strSendersName: new string('n', 300)));
+            Assert.Contains("To: g@example.org", fnReadSingleMail(m_strOutbox));
         }
 
         [Fact]
