@@ -32,7 +32,11 @@ namespace Security.Tests
         public void LogToFileWritesTheSeverityAndNeverThrows()
         {
             CodeBehind.fnLogToFile("disk full", CodeBehind.WARNING);
-            Assert.Contains("Warning  disk full", File.ReadAllText(Settings.Default.user_logfilepath));
+            // The file is released after each message, so it opens without sharing.
+            using (FileStream objFile = new FileStream(Settings.Default.user_logfilepath, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.Contains("Warning  disk full", new StreamReader(objFile).ReadToEnd());
+            }
 
             Settings.Default["user_logfilepath"] = Path.Combine(m_strDir, "missing", "quatefen.log");
             CodeBehind.fnLogToFile("lost");

@@ -13,6 +13,7 @@ namespace TalbeTra
     public class SysLogger
     {
         private readonly static ILog logger = LogManager.GetLogger("Quatefen");
+        private readonly static object m_objLock = new object();
         public static void fnInitialize()
         {
             try
@@ -58,27 +59,32 @@ namespace TalbeTra
         /// </summary>
         public static void fnLog(string strMessage, int nSeverity = 4,string strSessionID = "NO SESSION", Exception objExcp = null, bool bIsAudit = false)
         { 
-            string strFinalMessage = "SESSION ID:" + strSessionID+ " " +strMessage;
-            fnSysLog(strFinalMessage, nSeverity, strSessionID, objExcp); 
-
-            if (bIsAudit)
+            // One lock for every message, so none is sent while an audit entry has switched the
+            // facility.
+            lock (m_objLock)
             {
-
-                // This assumes the first appender in the repository is a RemoteSyslogAppender. Any
-                // other appender type makes the cast throw, and this method has no catch.
-                RemoteSyslogAppender oSyslogAppend = (RemoteSyslogAppender)logger.Logger.Repository.GetAppenders()[0];
-                // The facility is saved so the shared appender goes back to its normal setting
-                // after the audit entry.
-                RemoteSyslogAppender.SyslogFacility nOldFacility = oSyslogAppend.Facility; 
-                
-                //Audits will be sent to the "audit" facility
-                oSyslogAppend.Facility = RemoteSyslogAppender.SyslogFacility.Audit;
-
+                string strFinalMessage = "SESSION ID:" + strSessionID+ " " +strMessage;
                 fnSysLog(strFinalMessage, nSeverity, strSessionID, objExcp); 
+
+                if (bIsAudit)
+                {
+
+                    // This assumes the first appender in the repository is a RemoteSyslogAppender. Any
+                    // other appender type makes the cast throw, and this method has no catch.
+                    RemoteSyslogAppender oSyslogAppend = (RemoteSyslogAppender)logger.Logger.Repository.GetAppenders()[0];
+                    // The facility is saved so the shared appender goes back to its normal setting
+                    // after the audit entry.
+                    RemoteSyslogAppender.SyslogFacility nOldFacility = oSyslogAppend.Facility; 
                 
-                //Reverting it back to the original setting
-                oSyslogAppend.Facility = nOldFacility;
-            } 
+                    //Audits will be sent to the "audit" facility
+                    oSyslogAppend.Facility = RemoteSyslogAppender.SyslogFacility.Audit;
+
+                    fnSysLog(strFinalMessage, nSeverity, strSessionID, objExcp); 
+                
+                    //Reverting it back to the original setting
+                    oSyslogAppend.Facility = nOldFacility;
+                } 
+            }
 
         }
         private static void fnSysLog(string strFinalMessage, int nSeverity = 4, string strSessionID = "NO SESSION", Exception objExcp = null)

@@ -6,14 +6,14 @@ namespace TaldeDex
     /// Appends severity-tagged lines to one file and rolls it into numbered "Backup" files once it
     /// reaches the size limit.
     /// </summary>
-    public class KEventLogger
+    public class KEventLogger : IDisposable
     {
 
         #region Members
 
         /// <summary>
-        /// Static, so the backup count is shared by every instance and survives between calls. It
-        /// stays between 0 and NoOfBackups.
+        /// Static, so the backup count is shared by every instance. fnGetBackup counts it anew from
+        /// the backups on disk, so it stays between 0 and NoOfBackups.
         /// </summary>
         static int m_tnBackUpCounter = 0;
 
@@ -51,6 +51,23 @@ namespace TaldeDex
                 m_oStreamWriter = null; 
             }
         }
+
+        /// <summary>
+        /// Closes the file, so a logger built for one message releases it. A later fnLog opens it
+        /// again.
+        /// </summary>
+        public void Dispose()
+        {
+            lock (m_toLock)
+            {
+                if (m_oStreamWriter != null)
+                {
+                    m_oStreamWriter.Close();
+                    m_oStreamWriter = null;
+                    m_oFileStream = null;
+                }
+            }
+        }
         /// <summary>
         /// Returns 1 on success and -1 if the event log write throws. The text is prefixed with
         /// "Quatefen : ".
@@ -60,10 +77,12 @@ namespace TaldeDex
             int nRetVal = 1; 
             try
             {
-                System.Diagnostics.EventLog oLogger = new System.Diagnostics.EventLog();
-                oLogger.Source = "Application";
-                strEventText = "Quatefen : " + strEventText; 
-                oLogger.WriteEntry(strEventText, (System.Diagnostics.EventLogEntryType)nLevel);
+                using (System.Diagnostics.EventLog oLogger = new System.Diagnostics.EventLog())
+                {
+                    oLogger.Source = "Application";
+                    strEventText = "Quatefen : " + strEventText; 
+                    oLogger.WriteEntry(strEventText, (System.Diagnostics.EventLogEntryType)nLevel);
+                }
             }
             catch (Exception ex)
             {
@@ -78,10 +97,12 @@ namespace TaldeDex
             int nRetVal = 1;
             try
             {
-                System.Diagnostics.EventLog oLogger = new System.Diagnostics.EventLog();
-                oLogger.Source = "Application";
-                strEventText = "Quatefen : " + strEventText;
-                oLogger.WriteEntry(strEventText, (System.Diagnostics.EventLogEntryType)nLevel);
+                using (System.Diagnostics.EventLog oLogger = new System.Diagnostics.EventLog())
+                {
+                    oLogger.Source = "Application";
+                    strEventText = "Quatefen : " + strEventText;
+                    oLogger.WriteEntry(strEventText, (System.Diagnostics.EventLogEntryType)nLevel);
+                }
             }
             catch (Exception ex)
             {
@@ -172,6 +193,11 @@ namespace TaldeDex
             {
                 // Below the cap, the next free number is used, e.g. "app.logBackup3.txt". At the
                 // cap, the older files shift down instead.
+                m_tnBackUpCounter = 0;
+                while (m_tnBackUpCounter < m_nNoOfBackups && File.Exists(m_strLogFilePath + "Backup" + (m_tnBackUpCounter + 1).ToString() + ".txt"))
+                {
+                    m_tnBackUpCounter++;
+                }
                 if (m_tnBackUpCounter == m_nNoOfBackups)
                 {
                     fnReArrangeBackUpfiles(oFileInfo);

@@ -19,16 +19,18 @@ namespace Quatefen.CodeBehindNameSpace
                 bool bEnableSysLog = false;
                 bool bEnableLogging = cronHybridUpdater.Properties.Settings.Default.user_enablelogging;
                 string strLogFilePath = cronHybridUpdater.Properties.Settings.Default.user_logfilepath; 
-                // An empty or missing path turns off file logging. A new logger is built per call,
-                // so the file is opened, written and released each time.
-                if (!string.IsNullOrEmpty(strLogFilePath))
+                // user_enablelogging False or an empty or missing path turns off file logging. A new
+                // logger is built per call, so the file is opened, written and released each time.
+                if (bEnableLogging && !string.IsNullOrEmpty(strLogFilePath))
                 { 
-                    KEventLogger oLogger = new KEventLogger(strLogFilePath);
-                    // 2048 KB gives a limit of 1024 * 2048 = 2,097,152 bytes before the file rolls
-                    // over.
-                    oLogger.FileSizeInKb = 2048;
-                    oLogger.NoOfBackups = 100;
-                    oLogger.fnLog(strMessage, nSeverity, false, objExcp); 
+                    using (KEventLogger oLogger = new KEventLogger(strLogFilePath))
+                    {
+                        // 2048 KB gives a limit of 1024 * 2048 = 2,097,152 bytes before the file
+                        // rolls over.
+                        oLogger.FileSizeInKb = 2048;
+                        oLogger.NoOfBackups = 100;
+                        oLogger.fnLog(strMessage, nSeverity, false, objExcp); 
+                    }
                 }
                 if (bEnableSysLog)
                 {
