@@ -154,17 +154,17 @@ namespace IxreLio
                     {
                         objBReader.ReadBytes(5);
                         int nLength = objBReader.ReadInt32();
-                        byte[] signature = objBReader.ReadBytes(nLength);
-                        nLength = objBReader.ReadInt32();
                         byte[] emailbytes = objBReader.ReadBytes(nLength);
                         nLength = objBReader.ReadInt32();
+                        byte[] filebytes = objBReader.ReadBytes(nLength);
+                        nLength = objBReader.ReadInt32();
                         UTF8Encoding objEncoder = new System.Text.UTF8Encoding();
-                        string str = objEncoder.GetString(emailbytes);// this can be used if required
+                        string strFileName = objEncoder.GetString(filebytes);// this can be used if required
                         long lngBufferCount = 0;
                         nLength = objBReader.ReadInt32();
                         lngBufferCount = objBReader.ReadInt64();
                         pbBuffer = new byte[lngBufferCount];
-                        if (lngBufferCount < 2147483647)
+                        if (lngBufferCount < int.MaxValue)
                         {
                             pbBuffer = objBReader.ReadBytes((int)lngBufferCount);
                         }
@@ -217,13 +217,13 @@ namespace IxreLio
                 for (int i = 0; i < nTotalBlocks; i++)
                 {
                     int nDataLength = i == nTotalBlocks - 1 ? nBufferSize - i * nKeySize : nKeySize;
-                    byte[] bufferToEncrypt = new byte[nDataLength];
-                    Array.Copy(pbBuffer, i * nKeySize, bufferToEncrypt, 0, nDataLength);
-                    byte[] encryptedData = RSA.Decrypt(bufferToEncrypt, false);
-                    objMemoryStream.Write(encryptedData, 0, encryptedData.Length);
-                    nActualBufferSize += encryptedData.Length;
-                    bufferToEncrypt = null;
-                    encryptedData = null;
+                    byte[] bufferToDecrypt = new byte[nDataLength];
+                    Array.Copy(pbBuffer, i * nKeySize, bufferToDecrypt, 0, nDataLength);
+                    byte[] decryptedData = RSA.Decrypt(bufferToDecrypt, false);
+                    objMemoryStream.Write(decryptedData, 0, decryptedData.Length);
+                    nActualBufferSize += decryptedData.Length;
+                    bufferToDecrypt = null;
+                    decryptedData = null;
                     if (nLoopCount <= 0)
                     {
                         int nLoopcounter = -nLoopCount;
@@ -336,9 +336,9 @@ namespace IxreLio
             {
                 MemoryStream objMemoryStream = new MemoryStream();
                 int nProgress = 0;
-                int nMaxKeySize = RSA.ExportParameters(false).Modulus.Length - 11;
+                int nMaxDataLength = RSA.ExportParameters(false).Modulus.Length - 11;
                 int nBufferSize = pbBuffer.Length;
-                int nParts = nBufferSize % nMaxKeySize == 0 ? nBufferSize / nMaxKeySize : nBufferSize / nMaxKeySize + 1;
+                int nParts = nBufferSize % nMaxDataLength == 0 ? nBufferSize / nMaxDataLength : nBufferSize / nMaxDataLength + 1;
                 int nActualBufferSize = 0;
 
                 int nLoopCount = 1;
@@ -354,9 +354,9 @@ namespace IxreLio
                 }
                 for (int i = 0; i < nParts; i++)
                 {
-                    int nDataLength = i == nParts - 1 ? nBufferSize - i * nMaxKeySize : nMaxKeySize;
+                    int nDataLength = i == nParts - 1 ? nBufferSize - i * nMaxDataLength : nMaxDataLength;
                     byte[] bufferToEncrypt = new byte[nDataLength];
-                    Array.Copy(pbBuffer, i * nMaxKeySize, bufferToEncrypt, 0, nDataLength);
+                    Array.Copy(pbBuffer, i * nMaxDataLength, bufferToEncrypt, 0, nDataLength);
                     byte[] encryptedData = RSA.Encrypt(bufferToEncrypt, false);
                     objMemoryStream.Write(encryptedData, 0, encryptedData.Length);
                     nActualBufferSize += encryptedData.Length;

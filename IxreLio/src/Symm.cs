@@ -196,11 +196,10 @@ namespace IxreLio
 
                 //Initial Vector should be of length 16 with chars in Ascii code
                 // Case is important
-                string strIntITAT = SimpleHash.ComputeHash(Password.ToLower(), "SHA512", false);
-                strIntITAT = strIntITAT.Substring(0, 16);
+                string strInitialVector = SimpleHash.ComputeHash(Password.ToLower(), "SHA512", false);
+                strInitialVector = strInitialVector.Substring(0, 16);
 
-                Symm objSymm = new Symm();
-                return Symm.Encrypt(PlainText, Password,Salt, "SHA1", 200, strIntITAT, 256);
+                return Symm.Encrypt(PlainText, Password,Salt, "SHA1", 200, strInitialVector, 256);
             }
             catch (Exception)
             {
@@ -219,11 +218,10 @@ namespace IxreLio
 
                 //Initial Vector should be of length 16 with chars in Ascii code
                 // Case is important
-                string strIntITAT = SimpleHash.ComputeHash(Password.ToLower(), "SHA512", false);
-                strIntITAT = strIntITAT.Substring(0, 16);
+                string strInitialVector = SimpleHash.ComputeHash(Password.ToLower(), "SHA512", false);
+                strInitialVector = strInitialVector.Substring(0, 16);
 
-                Symm objSymm = new Symm();
-                strPlainText = Symm.Decrypt(CipherText, Password, Salt, "SHA1", 200, strIntITAT, 256);
+                strPlainText = Symm.Decrypt(CipherText, Password, Salt, "SHA1", 200, strInitialVector, 256);
                 bSuccess = true;
             }
             catch (Exception)
