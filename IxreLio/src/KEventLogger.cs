@@ -61,10 +61,9 @@ namespace IxreLio
                     objLog.WriteEntry(strEventText, (EventLogEntryType)nLevel);
                 }
             }
-            catch (Exception exp)
+            catch (Exception)
             {
                 nResult = -1;
-                string strErrMessage = exp.Message;
             }
             return nResult;
         }
@@ -81,10 +80,9 @@ namespace IxreLio
                     objLog.WriteEntry(strEventText, (EventLogEntryType)nLevel);
                 }
             }
-            catch (Exception exp)
+            catch (Exception)
             {
                 nResult = -1;
-                string strErrMessage = exp.Message;
             }
             return nResult;
         }
@@ -207,7 +205,7 @@ namespace IxreLio
         {
             try
             {
-                return (long)(1024 * m_nFileSizeinKB);
+                return 1024 * m_nFileSizeinKB;
             }
             catch(Exception exp)
             {

@@ -45,7 +45,7 @@ namespace IxreLio
                     strPlainText = objStreamReader.ReadToEnd();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 result = false;
             }
@@ -118,7 +118,7 @@ namespace IxreLio
                     {
                         bytesRead = cryptoStreamObject.Read(tempOriginalBytes, 0, RawBytes.Length);
                     }
-                    catch (Exception exp)
+                    catch (Exception)
                     {
                         result = false;
                         bytesRead = 0;
@@ -128,7 +128,7 @@ namespace IxreLio
                     tempOriginalBytes = null;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 result = false;
             }
@@ -198,9 +198,8 @@ namespace IxreLio
                 }
 
             }
-            catch (Exception exp)
+            catch (Exception)
             {
-                string strMessage = exp.Message;
                 result = false;
             }
 
@@ -264,9 +263,8 @@ namespace IxreLio
                     objPlainStreamWriter.Close();
                 }
             }
-            catch (Exception exp)
+            catch (Exception)
             {
-                string strMessage = exp.Message;
                 result = false;
             }
             return result;

@@ -28,7 +28,7 @@ namespace TalbeTra
                         applicationDir += @"\";
                     }
 
-                    string syslogConfigPath = applicationDir = applicationDir + "Log4Net.config.xml";
+                    string syslogConfigPath = applicationDir + "Log4Net.config.xml";
                     if (File.Exists(syslogConfigPath))
                     {
                        // ConfigureAndWatch reloads the settings when the file changes. Without the
@@ -47,7 +47,7 @@ namespace TalbeTra
                     log4net.Config.XmlConfigurator.Configure();
                 }
             }
-            catch(Exception ex)
+            catch(Exception)
             {
 
             }

@@ -84,10 +84,9 @@ namespace TaldeDex
                     oLogger.WriteEntry(strEventText, (System.Diagnostics.EventLogEntryType)nLevel);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 nRetVal = -1; 
-                string strMessage = ex.Message;
             }
             return nRetVal;
         }
@@ -104,10 +103,9 @@ namespace TaldeDex
                     oLogger.WriteEntry(strEventText, (System.Diagnostics.EventLogEntryType)nLevel);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 nRetVal = -1;
-                string strMessage = ex.Message;
             }
             return nRetVal;
         }
