@@ -178,12 +178,12 @@ namespace Security.Tests
         {
             string strPadding = new string('.', 1024);
 
-            fnLog("first" + strPadding, 1);
-            fnLog("second" + strPadding, 2);
+            fnLog("first" + strPadding, KEventLogger.ERROR);
+            fnLog("second" + strPadding, KEventLogger.WARNING);
             Assert.Contains("Error  first", File.ReadAllText(strLog + "Backup1.txt"));
             Assert.Contains("Warning  second", File.ReadAllText(strLog + "Backup2.txt"));
 
-            fnLog("third" + strPadding, 4);
+            fnLog("third" + strPadding, KEventLogger.INFORMATION);
             Assert.False(File.Exists(strLog));
             Assert.Contains("second", File.ReadAllText(strLog + "Backup1.txt"));
             Assert.Contains("Info  third", File.ReadAllText(strLog + "Backup2.txt"));

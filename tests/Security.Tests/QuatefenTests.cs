@@ -72,9 +72,9 @@ namespace Security.Tests
                 Assert.Contains("Syslog Initialized From File:", File.ReadAllText(Settings.Default.user_logfilepath));
 
                 SysLogger.fnLog("dropped", 3, "S1");
-                SysLogger.fnLog("hello", 4, "S1");
-                SysLogger.fnLog("changed", 2, "S1", null, true);
-                SysLogger.fnLog("failed", 1, "S1");
+                SysLogger.fnLog("hello", CodeBehind.INFO, "S1");
+                SysLogger.fnLog("changed", CodeBehind.WARNING, "S1", null, true);
+                SysLogger.fnLog("failed", CodeBehind.ERROR, "S1");
 
                 // PRI is facility * 8 + severity: user is 1, audit 13; error 3, warning 4, info 6.
                 string[] astrExpected = { "<14>", "hello", "<12>", "changed", "<108>", "changed", "<11>", "failed" };
